@@ -99,6 +99,19 @@ public partial class clsImza
         }
     }
 
+    /// <summary>
+    /// Kart kütüphanesinin yerel dll'leri programın klasöründe aranır (PATH)
+    /// </summary>
+    private void dllImport()
+    {
+        string path = Environment.GetEnvironmentVariable("PATH") ?? "";
+
+        if (path.IndexOf(Application.StartupPath) < 0)
+        {
+            Environment.SetEnvironmentVariable("PATH", Application.StartupPath + Path.PathSeparator + path);
+        }
+    }
+
     #endregion
 
     #region "*** PUBLIC METOT ***"
@@ -375,7 +388,7 @@ public partial class clsImza
         return imzalanmisVeri;
     }
 
-    private void killProcess(string projectname)
+    public void killProcess(string projectname)
     {
         var processes = Process.GetProcesses();
         var currentSessionID = Process.GetCurrentProcess().SessionId;

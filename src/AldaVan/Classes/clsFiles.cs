@@ -73,7 +73,7 @@ namespace AldaVan.Classes
                     List<string> xmlDosyalari = new List<string>();
                     for (int i = 0; i <= dosyaListxml.Length - 1; i++)
                     {
-                        arrArr = dosyaListxml[i].ToString().Split(new[] { @"\" }, StringSplitOptions.None);
+                        arrArr = dosyaListxml[i].ToString().Split(new[] { @"\", "/" }, StringSplitOptions.None);
                         targetDosyaAdi = arrArr[arrArr.Length - 1];
                         if (System.IO.File.Exists((isTempPath ? klasorUserMainIn : klasorMainIn) + "\\" + targetDosyaAdi.Replace(".xml", ".info")))
                         {

@@ -20,8 +20,8 @@ namespace AldaVan.Classes
             public bool IsExe = false;
         }
         public Main owner;
-        private string ServiceURL = "https://updates.example/appupdate/aldavan_install/";
-        private string downloadURL = "https://updates.example/appupdate/aldavan_install/getfile.php?file=";
+        private string ServiceURL = System.Configuration.ConfigurationManager.AppSettings["GuncellemeURL"] ?? "https://updates.example/appupdate/aldavan_install/";
+        private string downloadURL = (System.Configuration.ConfigurationManager.AppSettings["GuncellemeURL"] ?? "https://updates.example/appupdate/aldavan_install/") + "getfile.php?file=";
         private int say = 0;
         private int limit = 0;
         public clsUpdate(Main _owner)
