@@ -14,6 +14,7 @@ using tr.gov.tubitak.uekae.esya.api.asn;
 using tr.gov.tubitak.uekae.esya.api.asn.x509;
 using tr.gov.tubitak.uekae.esya.api.certificate.validation.check.certificate;
 using tr.gov.tubitak.uekae.esya.api.certificate.validation.policy;
+using tr.gov.tubitak.uekae.esya.api.common.util.bag;
 
 namespace tr.gov.tubitak.uekae.esya.api.asn
 {
@@ -151,19 +152,12 @@ namespace tr.gov.tubitak.uekae.esya.api.certificate.validation
         public void setBaseValidationTime(DateTime aTime) { Zaman = aTime.ToUniversalTime(); }
     }
 
-    public class CertificateStatusInfo
+    public class CertificateStatusInfo : Pair<CertificateStatus, string>
     {
-        private CertificateStatus durum;
-        private string mesaj;
+        internal CertificateStatusInfo(CertificateStatus aDurum, string aMesaj) : base(aDurum, aMesaj) { }
 
-        internal CertificateStatusInfo(CertificateStatus aDurum, string aMesaj)
-        {
-            durum = aDurum;
-            mesaj = aMesaj;
-        }
-
-        public CertificateStatus getCertificateStatus() { return durum; }
-        public string getDetailedMessage() { return mesaj; }
+        public CertificateStatus getCertificateStatus() { return getmObj1(); }
+        public string getDetailedMessage() { return getmObj2(); }
     }
 
     public static class CertificateValidation
