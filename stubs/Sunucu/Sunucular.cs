@@ -10,7 +10,6 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.Text;
-using System.Threading;
 using AldaVan.wsImzaci;
 
 namespace AldaVan.Sunucu
@@ -51,33 +50,22 @@ namespace AldaVan.Sunucu
 
     public static class Sunucular
     {
-        public const string ImzaciAdresi = "http://localhost:8731/imzaci.asmx";
-        public const string GuncellemeAdresi = "http://localhost:8732/appupdate/aldavan_install/";
-
-        public static ServiceHost ImzaciBaslat(string klasor)
-        {
-            ServiceHost sunucu = new ServiceHost(new ImzaciServisi(klasor), new Uri(ImzaciAdresi));
-            sunucu.AddServiceEndpoint(typeof(imzaciSoap), new BasicHttpBinding { MaxReceivedMessageSize = 67108864 }, "");
-            sunucu.Open();
-            return sunucu;
-        }
+        private const string ImzaciAdresi = "http://localhost:8731/imzaci.asmx";
+        private const string GuncellemeAdresi = "http://localhost:8732/appupdate/aldavan_install/";
 
         /// fileinfo.php?file=AD : "AD|boyut|FileVersion" (AldaVan.exe için klasördeki tüm dosyalar, önce AldaVan.exe, "~" ile), yoksa "nofile"
         /// getfile.php?file=/AD : dosyanın baytları, virgülle ayrılmış onluk sayılar
-        public static HttpListener GuncellemeBaslat(string klasor)
+        private static void GuncellemeSunucusu(string klasor)
         {
             HttpListener dinleyici = new HttpListener();
             dinleyici.Prefixes.Add(GuncellemeAdresi);
             dinleyici.Start();
-            new Thread(() =>
+            while (true)
             {
-                while (dinleyici.IsListening)
-                {
-                    try { Cevapla(dinleyici.GetContext(), klasor); }
-                    catch (Exception) { }
-                }
-            }) { IsBackground = true }.Start();
-            return dinleyici;
+                HttpListenerContext istek = dinleyici.GetContext();
+                try { Cevapla(istek, klasor); }
+                catch (Exception) { }
+            }
         }
 
         private static void Cevapla(HttpListenerContext istek, string klasor)
@@ -107,10 +95,11 @@ namespace AldaVan.Sunucu
 
         static void Main(string[] args)
         {
-            ImzaciBaslat(args[0]);
-            GuncellemeBaslat(args[1]);
-            Console.WriteLine("imzaci servisi : " + ImzaciAdresi + Environment.NewLine + "güncelleme sunucusu : " + GuncellemeAdresi);
-            Thread.Sleep(Timeout.Infinite);
+            ServiceHost sunucu = new ServiceHost(new ImzaciServisi(args[0]), new Uri(ImzaciAdresi));
+            sunucu.AddServiceEndpoint(typeof(imzaciSoap), new BasicHttpBinding { MaxReceivedMessageSize = 67108864 }, "");
+            sunucu.Open();
+            Console.WriteLine("imzaci servisi : " + ImzaciAdresi + ", güncelleme sunucusu : " + GuncellemeAdresi);
+            GuncellemeSunucusu(args[1]);
         }
     }
 }
