@@ -15,6 +15,7 @@ namespace AldaVan
         {
             if (disposing && (components != null))
             {
+                ntfIcon.Visible = false;    // Mono'da görünür NotifyIcon sonlandırıcıda çöker
                 components.Dispose();
             }
             base.Dispose(disposing);

@@ -13,6 +13,7 @@ namespace AldaVan
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            WindowsFormsSynchronizationContext.AutoInstall = false;    // Mono'da WCF'nin eşzamanlı çağrıları arayüz bağlamında kilitleniyor
             Application.Run(new Main());
         }
     }
