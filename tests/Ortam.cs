@@ -16,9 +16,12 @@ namespace AldaVan.Tests
 
         static Ortam()
         {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Klasor, "kullanici", "AppData", "Roaming"));
-            Directory.CreateDirectory(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"));
-            if (Directory.Exists(Path.Combine(Klasor, "kartlar"))) Directory.Delete(Path.Combine(Klasor, "kartlar"), true);
+            WindowsFormsSynchronizationContext.AutoInstall = false;     // Program.Main'deki gibi
+            foreach (string eski in new[] { "kartlar", "kullanici" })
+            {
+                if (Directory.Exists(Path.Combine(Klasor, eski))) Directory.Delete(Path.Combine(Klasor, eski), true);
+            }
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Klasor, "kullanici", "AppData", "Roaming")).FullName);
             KartYap(Path.Combine(Klasor, "kartlar"));
         }
 
@@ -29,6 +32,19 @@ namespace AldaVan.Tests
             p.WaitForExit();
             Assert.Equal(0, p.ExitCode);
             return dizin;
+        }
+
+        /// Yerine geçen sunucuları (stubs/Sunucu) ayrı bir süreçte başlatır, hazır olunca verir
+        public static Process SunucuBaslat(string imzaciKlasoru, string guncellemeKlasoru)
+        {
+            Process p = Process.Start(new ProcessStartInfo("mono", "Sunucu.exe \"" + imzaciKlasoru + "\" \"" + guncellemeKlasoru + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                WorkingDirectory = Klasor
+            });
+            p.StandardOutput.ReadLine();
+            return p;
         }
 
         /// Kart1'de oturum açar, sertifikayı seçer ve PIN ile giriş yapar
