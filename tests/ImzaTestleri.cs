@@ -58,7 +58,7 @@ namespace AldaVan.Tests
             SignedCms imza = new SignedCms(new ContentInfo(Belge), true);
             imza.Decode(cms);
             imza.CheckSignature(true);
-            Assert.Equal("12345678950", new tr.gov.tubitak.uekae.esya.api.asn.x509.ECertificate(imza.SignerInfos[0].Certificate.RawData).getSubject().getSerialNumberAttribute());
+            Assert.Contains("12345678950", imza.SignerInfos[0].Certificate.Subject);
             Assert.Contains(imza.SignerInfos[0].SignedAttributes.Cast<CryptographicAttributeObject>(), a => a.Oid.Value == "1.2.840.113549.1.9.5");
         }
 

@@ -10,12 +10,11 @@ namespace AldaVan.Tests
         public void OturumVeSertifikaBilgileri()
         {
             clsImza imzaci = new clsImza();
-            string[] adlar = null;
             string gecerlilik = "";
 
             Assert.Contains("Kart1", imzaci.OkuyucuListesi());
             Assert.True(imzaci.SessionOpen("Kart1").durum);
-            Assert.Equal(new[] { "Ali Veli" }, adlar = SertifikaAdlari(imzaci));
+            Assert.Equal(new[] { "Ali Veli" }, SertifikaAdlari(imzaci));
             imzaci.SertifikaSec("Ali Veli");
             Assert.NotNull(imzaci.SertifikaOption(ref gecerlilik));
             Assert.Contains(DateTime.Now.AddYears(2).Year.ToString(), gecerlilik);
