@@ -308,7 +308,7 @@ public partial class clsImza
                         File.Delete(restartFile);
                     }
                     StreamWriter stremp = new StreamWriter(new FileStream(restartFile, FileMode.CreateNew, FileSystemRights.Write, FileShare.None, 4096, FileOptions.None, restartFileSecurity));
-                    stremp.WriteLine(currentParola);
+                    stremp.WriteLine(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(currentParola), null, DataProtectionScope.CurrentUser)));
                     stremp.Close();
                     stremp = null;
                     if (File.Exists(restartFile))

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 using AldaVan.Classes;
 
@@ -39,7 +41,7 @@ namespace AldaVan
             string restartFile = Application.StartupPath + @"\tempsession.dehakey";
             if (File.Exists(restartFile))
             {
-                txtPin.Text = File.ReadAllText(restartFile).Trim();
+                txtPin.Text = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(File.ReadAllText(restartFile).Trim()), null, DataProtectionScope.CurrentUser));
                 File.Delete(restartFile);
                 btnOturumAc_Click(sender, e);
                 if (cmbSertifika.Items.Count > 0)

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Security.Cryptography;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Threading;
@@ -112,7 +113,7 @@ namespace AldaVan.Classes
                 {
                     string dosyaTemp = Application.StartupPath + @"\tempsession.dehakey";
                     StreamWriter swDosyaYaz = new StreamWriter(dosyaTemp);
-                    swDosyaYaz.WriteLine(currentParola);
+                    swDosyaYaz.WriteLine(Convert.ToBase64String(ProtectedData.Protect(System.Text.Encoding.UTF8.GetBytes(currentParola), null, DataProtectionScope.CurrentUser)));
                     swDosyaYaz.Close();
                     swDosyaYaz = null;
                 }
