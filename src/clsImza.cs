@@ -263,7 +263,7 @@ public partial class clsImza
                 return null;
             }
 
-            bool IsConfig = false;
+            bool IsConfig = (this.Context != null && this.Context.Config != null);
             string StreamErrMessage = "";
 
             string readConfigPath = SystemPath + @"\config\xmlsignature-config.xml";

@@ -32,10 +32,16 @@ namespace AldaVan.Tests
         {
             byte hata = 9;
             string mesaj = "";
-            byte[] imzali = GirisYap().Imzala(Belge, true, "", ref hata, ref mesaj);
+            clsImza imzaci = GirisYap();
+            byte[] imzali = imzaci.Imzala(Belge, true, "", ref hata, ref mesaj);
 
             Assert.Equal(0, hata);
             Assert.Equal("Aspirin", XmlDogrula(imzali)["ilac"].InnerText);
+
+            hata = 9;
+            imzali = imzaci.Imzala(Belge, true, "", ref hata, ref mesaj);     // çıkış yapmadan ikinci imza
+            Assert.Equal(0, hata);
+            XmlDogrula(imzali);
         }
 
         [Fact]
