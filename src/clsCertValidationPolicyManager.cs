@@ -26,6 +26,7 @@ public class clsCertValidationPolicyManager
 
     public ValidationPolicy getValidationPolicy()
     {
+        init();
         return validationPolicy;
     }
 

@@ -75,6 +75,7 @@ namespace AldaVan.Tests
             string mesaj = "";
             clsImza imzaci = GirisYap();
             imzaci.ValidateCertificate = true;
+            clsCertValidationPolicyManager.getInstance().reset();
             Assert.True(imzaci.Imzala(Belge, true, "", ref hata, ref mesaj) != null, mesaj + imzaci.SertifikaDurum);
             Assert.Equal(0, hata);
 
