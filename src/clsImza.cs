@@ -316,8 +316,8 @@ public partial class clsImza
                         string currentProcessName = Process.GetCurrentProcess().ProcessName.Replace(".vshost", "");
                         string currentProcessPath = SystemPath + @"\" + currentProcessName + ".exe";
                         restartLogSave("Imzala (1001 - Config dosyası yüklenemedi!) - Stream - " + readConfigPath + " " + StreamErrMessage);
-                        ExecuteProcess(currentProcessPath, "", ProcessWindowStyle.Normal, "");
                         killProcess(currentProcessName);
+                        ExecuteProcess(currentProcessPath, "", ProcessWindowStyle.Normal, "");
                         Environment.Exit(0);
                     }
                 }
@@ -395,7 +395,7 @@ public partial class clsImza
         var currentSessionProcesses = processes.Where(c => c.SessionId == currentSessionID).ToArray();
         foreach (var pr in currentSessionProcesses)
         {
-            if (pr.ProcessName.IndexOf(projectname) > -1)
+            if (pr.ProcessName.IndexOf(projectname) > -1 && pr.Id != Process.GetCurrentProcess().Id)
             {
                 pr.Kill();
             }
