@@ -64,12 +64,21 @@ namespace AldaVan.Tests
             {
                 using (Main main = new Main()) new clsUpdate(main).Run();
                 Assert.Equal(kurulum, File.ReadAllBytes(indirilen));
+
+                // sürümü farklı kurulum indirilemezse program açılışta kapanmaz
+                File.Copy(Path.Combine(Klasor, "AldaVan.exe"), indirilen, true);
+                File.WriteAllBytes(Path.Combine(klasor, "SYVORIA_Installer.exe"), new byte[0]);
+                Process program = Process.Start(new ProcessStartInfo("mono", "AldaVan.exe") { UseShellExecute = false, WorkingDirectory = Klasor });
+                Assert.False(program.WaitForExit(8000));
+                program.Kill();
+                Assert.False(File.Exists(indirilen));
             }
             finally
             {
                 sunucu.Kill();
                 sunucu.WaitForExit();
                 File.Delete(indirilen);
+                File.Delete(Path.Combine(Klasor, "reinstall.info"));
             }
         }
     }

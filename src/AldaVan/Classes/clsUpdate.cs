@@ -83,10 +83,13 @@ namespace AldaVan.Classes
                                 File.WriteAllText(Application.StartupPath + @"\reinstall.info", "SYVORIA REINSTALL");
                                 File.Delete(Application.StartupPath + @"\SYVORIA_Installer.exe");
                                 downloadFileStart(new myFileInfo { FileName = "SYVORIA_Installer.exe", Folder = "/", IsExe = true });// indir.
-                                /* Şimdi çalıştır ve AldaVan kapat */
-                                owner.ExecuteProcess(Application.StartupPath + @"\SYVORIA_Installer.exe", "", ProcessWindowStyle.Normal,"");
-                                Environment.Exit(0);
-                                return;
+                                /* İndirildiyse şimdi çalıştır ve AldaVan kapat */
+                                if (File.Exists(Application.StartupPath + @"\SYVORIA_Installer.exe"))
+                                {
+                                    owner.ExecuteProcess(Application.StartupPath + @"\SYVORIA_Installer.exe", "", ProcessWindowStyle.Normal,"");
+                                    Environment.Exit(0);
+                                    return;
+                                }
                             }
                         }
                     }
