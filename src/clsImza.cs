@@ -200,7 +200,8 @@ public partial class clsImza
             }
             catch (CertificateValidationException e)
             {
-                Console.WriteLine(e.getCertStatusInfo().getDetailedMessage());
+                Hata = 1;
+                HataMesaj = e.getCertStatusInfo().getDetailedMessage();
             }
 
             SmartCardManager.getInstance().logout();
