@@ -619,7 +619,7 @@ public partial class clsImza
             {
                 SertifikaAd = new string[list.Count];
 
-                foreach (byte[] certificate in list)
+                foreach (byte[] certificate in list.ToArray())
                 {
                     Sertifika = new ECertificate(certificate);
 
@@ -629,12 +629,14 @@ public partial class clsImza
                     }
                     else
                     {
-                        // Nitelikli Değil
-                        list = null;
+                        // Nitelikli Değil; listeden çıkar
+                        list.Remove(certificate);
                     }
 
                     i++;
                 }
+
+                SertifikaAd = SertifikaAd.Where(ad => ad != null).ToArray();
             }
         }
         catch

@@ -13,6 +13,7 @@ namespace AldaVan.Tests
             string gecerlilik = "";
 
             Assert.Contains("Kart1", imzaci.OkuyucuListesi());
+            System.IO.File.Copy(System.IO.Path.Combine(Klasor, "kartlar", "ca.cer"), System.IO.Path.Combine(Klasor, "kartlar", "Kart1", "ca.cer"), true);     // nitelikli olmayan bir sertifika da kartta
             Assert.True(imzaci.SessionOpen("Kart1").durum);
             Assert.Equal(new[] { "Ali Veli" }, SertifikaAdlari(imzaci));
             imzaci.SertifikaSec("Ali Veli");
