@@ -24,7 +24,7 @@ namespace AldaVan.Classes
                     return;
                 }
                 say = 0;
-                if (client == null)
+                if (client == null || client.State == System.ServiceModel.CommunicationState.Faulted)
                 {
                     client = new wsImzaci.imzaciSoapClient();
                 }
