@@ -567,7 +567,8 @@ public partial class clsImza
                 return retVal;
             }
 
-            List<CardTypeConfig> list = mParser.readConfig(new FileStream(tFile, FileMode.Open, FileAccess.Read));
+            List<CardTypeConfig> list;
+            using (FileStream configStream = new FileStream(tFile, FileMode.Open, FileAccess.Read)) list = mParser.readConfig(configStream);
 
             // Config Dosyasını Akıllı Kart Yüklüyor
             try
@@ -776,10 +777,7 @@ public partial class clsImza
 
         if (data.Trim() != "")
         {
-            double retNum = 0;
-            double.TryParse(data, out retNum);
-
-            RetVal = retNum > 0 ? true : false;
+            RetVal = data.All(c => c >= '0' && c <= '9');
         }
 
         return RetVal;

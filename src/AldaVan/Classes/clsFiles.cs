@@ -89,9 +89,10 @@ namespace AldaVan.Classes
                     }
                 }
             }
-            catch(Exception)
+            catch(Exception err)
             {
-
+                hatamesaj = true;
+                owner.LstBasarisiz.Items.Add("Hata oluştu (dosya) : " + err.Message);
             }
             return hatamesaj;
         }

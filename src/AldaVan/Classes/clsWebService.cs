@@ -31,7 +31,7 @@ namespace AldaVan.Classes
                 wsImzaci.out_data_imzaci resultData = client.GetData(Convert.ToDouble(owner.TCKIMLIKNO));
                 if (resultData.durum)
                 {
-                    if (resultData.xmldata.Length > 0)
+                    if (resultData.xmldata == null || resultData.xmldata.Length > 0)
                     {
                         string loginResult = "";
                         string selectedSession = "";
@@ -39,7 +39,7 @@ namespace AldaVan.Classes
                         string hatamesaj = "";
                         byte[] imzalidosya = null;
                         //İmzalanacak Reçeteler Alındı...
-                        owner.StatusLog("İmzalanacak XML ler alındı. İmzalanıyor... (" + resultData.xmldata.Length.ToString() + ")", "İmzalanıyor.", "sondurum");
+                        owner.StatusLog("İmzalanacak XML ler alındı. İmzalanıyor... (" + resultData.xmldata?.Length.ToString() + ")", "İmzalanıyor.", "sondurum");
                         Application.DoEvents();
 
                         if (resultData.xmldata == null)
