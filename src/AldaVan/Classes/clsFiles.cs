@@ -55,7 +55,7 @@ namespace AldaVan.Classes
             {
                 string[] dosyaListxml = System.IO.Directory.GetFiles(klasorUserMainIn, "*.xml");
                 string targetDosyaAdi = null;
-                string[] arrArr = null;
+                string[] yolParcalari = null;
                 bool isTempPath = false;
                 if (dosyaListxml.Length == 0)
                 {
@@ -73,11 +73,11 @@ namespace AldaVan.Classes
                     List<string> xmlDosyalari = new List<string>();
                     for (int i = 0; i <= dosyaListxml.Length - 1; i++)
                     {
-                        arrArr = dosyaListxml[i].ToString().Split(new[] { @"\", "/" }, StringSplitOptions.None);
-                        targetDosyaAdi = arrArr[arrArr.Length - 1];
+                        yolParcalari = dosyaListxml[i].Split(new[] { @"\", "/" }, StringSplitOptions.None);
+                        targetDosyaAdi = yolParcalari[yolParcalari.Length - 1];
                         if (System.IO.File.Exists((isTempPath ? klasorUserMainIn : klasorMainIn) + "\\" + targetDosyaAdi.Replace(".xml", ".info")))
                         {
-                            xmlDosyalari.Add(dosyaListxml[i].ToString());
+                            xmlDosyalari.Add(dosyaListxml[i]);
                         }
                     }
 

@@ -42,9 +42,9 @@ namespace AldaVan.Classes
                 }
             }
             say = 0;
-            string productXMLFile = Process.GetCurrentProcess().ProcessName.Replace(".vshost", "");
+            string currentProcessName = Process.GetCurrentProcess().ProcessName.Replace(".vshost", "");
 
-            if (Application.StartupPath.ToString().IndexOf(@"C:\Project\C#\SYVORIA\AldaVan") > -1) return;
+            if (Application.StartupPath.IndexOf(@"C:\Project\C#\SYVORIA\AldaVan") > -1) return;
 
             if (File.Exists(Application.StartupPath + @"\AldaVanexeconfig.rar_Yeni")) File.Delete(Application.StartupPath + @"\AldaVanexeconfig.rar_Yeni");
             if (File.Exists(Application.StartupPath + @"\AldaVanexeconfig.rar") && !File.Exists(Application.StartupPath + @"\AldaVan.exe.config"))
@@ -76,9 +76,9 @@ namespace AldaVan.Classes
                         string document = readUrlData(ServiceURL + "fileinfo.php?file=SYVORIA_Installer.exe");
                         if (document != "" && document != "nofile")
                         {
-                            string[] pramas = document.Split('|');
+                            string[] alanlar = document.Split('|');
                             /* Eğer versiyon farklı ise SYVORIA_reinstall dosyası oluştur. */
-                            if (pramas[2] != currentInfo.FileVersion)
+                            if (alanlar[2] != currentInfo.FileVersion)
                             {
                                 File.WriteAllText(Application.StartupPath + @"\reinstall.info", "SYVORIA REINSTALL");
                                 File.Delete(Application.StartupPath + @"\SYVORIA_Installer.exe");
@@ -102,7 +102,7 @@ namespace AldaVan.Classes
             {
                 if (files[0].Version != "")
                 {
-                    FileVersionInfo currentInfo = FileVersionInfo.GetVersionInfo(Application.StartupPath + @"\" + productXMLFile + ".exe");
+                    FileVersionInfo currentInfo = FileVersionInfo.GetVersionInfo(Application.StartupPath + @"\" + currentProcessName + ".exe");
                     if (currentInfo != null)
                     {
                         isUpdate = (currentInfo.FileVersion != files[0].Version);
@@ -123,7 +123,7 @@ namespace AldaVan.Classes
                 restartLogSave("startUpdate");
                 owner.ExecuteProcess(Application.StartupPath + @"\SYVORIA_Installer.exe", "", ProcessWindowStyle.Normal, "");
                 Environment.Exit(0);
-                owner.killProcess(productXMLFile);
+                owner.killProcess(currentProcessName);
             }
         }
         public void restartLogSave(string functionName)
@@ -155,19 +155,19 @@ namespace AldaVan.Classes
                     {
                         for (int i = 0; i < arr.Length; i++)
                         {
-                            string[] routers = arr[i].Split('|');
-                            if (routers.Length > 0)
+                            string[] alanlar = arr[i].Split('|');
+                            if (alanlar.Length > 0)
                             {
-                                string[] klasorss = routers[0].Split('/');
+                                string[] klasorler = alanlar[0].Split('/');
                                 string foldersFull = "";
-                                if (klasorss.Length > 1)
+                                if (klasorler.Length > 1)
                                 {
-                                    for (int j = 0; j < klasorss.Length - 1; j++)
+                                    for (int j = 0; j < klasorler.Length - 1; j++)
                                     {
-                                        foldersFull += klasorss[j] + "/";
+                                        foldersFull += klasorler[j] + "/";
                                     }
                                 }
-                                returnData.Add(new myFileInfo { FileName = klasorss[klasorss.Length - 1], Folder = foldersFull, Size = routers[1], Version = routers[2], IsExe = (routers[0].ToLower().Substring(routers[0].Length - 3, 3) == "exe") });
+                                returnData.Add(new myFileInfo { FileName = klasorler[klasorler.Length - 1], Folder = foldersFull, Size = alanlar[1], Version = alanlar[2], IsExe = (alanlar[0].ToLower().Substring(alanlar[0].Length - 3, 3) == "exe") });
                             }
                         }
                     }
@@ -187,18 +187,18 @@ namespace AldaVan.Classes
                 byte[] bytes = arr.Select(byte.Parse).ToArray();
                 string saveFile = Application.StartupPath + file.Folder.Replace("/", @"\") + file.FileName;
 
-                string[] klasorss = file.Folder.Split('/');
-                if (klasorss.Length > 0)
+                string[] klasorler = file.Folder.Split('/');
+                if (klasorler.Length > 0)
                 {
-                    string xklasorss = "";
-                    for (int j = 0; j < klasorss.Length; j++)
+                    string klasorYolu = "";
+                    for (int j = 0; j < klasorler.Length; j++)
                     {
-                        if (klasorss[j] != "")
+                        if (klasorler[j] != "")
                         {
-                            xklasorss += (xklasorss != "" ? @"\" : "") + klasorss[j];
-                            if (!Directory.Exists(Application.StartupPath + xklasorss))
+                            klasorYolu += (klasorYolu != "" ? @"\" : "") + klasorler[j];
+                            if (!Directory.Exists(Application.StartupPath + klasorYolu))
                             {
-                                Directory.CreateDirectory(Application.StartupPath + xklasorss);
+                                Directory.CreateDirectory(Application.StartupPath + klasorYolu);
                             }
                         }
                     }
