@@ -39,8 +39,8 @@ public class clsCertValidationPolicyManager
     {
         if (validationPolicy == null)
         {
-            string path01 = System.IO.Path.GetDirectoryName(GetType().Assembly.Location) + @"\xml\config\certval-policy.xml";
-            validationPolicy = PolicyReader.readValidationPolicy(path01);
+            string policyPath = System.IO.Path.GetDirectoryName(GetType().Assembly.Location) + @"\xml\config\certval-policy.xml";
+            validationPolicy = PolicyReader.readValidationPolicy(policyPath);
         }
     }
 }

@@ -308,10 +308,10 @@ public partial class clsImza
                     {
                         File.Delete(restartFile);
                     }
-                    StreamWriter stremp = new StreamWriter(new FileStream(restartFile, FileMode.CreateNew, FileSystemRights.Write, FileShare.None, 4096, FileOptions.None, restartFileSecurity));
-                    stremp.WriteLine(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(currentParola), null, DataProtectionScope.CurrentUser)));
-                    stremp.Close();
-                    stremp = null;
+                    StreamWriter restartWriter = new StreamWriter(new FileStream(restartFile, FileMode.CreateNew, FileSystemRights.Write, FileShare.None, 4096, FileOptions.None, restartFileSecurity));
+                    restartWriter.WriteLine(Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(currentParola), null, DataProtectionScope.CurrentUser)));
+                    restartWriter.Close();
+                    restartWriter = null;
                     if (File.Exists(restartFile))
                     {
                         string currentProcessName = Process.GetCurrentProcess().ProcessName.Replace(".vshost", "");

@@ -34,7 +34,7 @@ namespace AldaVan.Classes
                     if (resultData.xmldata == null || resultData.xmldata.Length > 0)
                     {
                         string loginResult = "";
-                        string selectedSession = "";
+                        string gecerlilik = "";
                         byte imzaret = 0;
                         string hatamesaj = "";
                         byte[] imzalidosya = null;
@@ -104,7 +104,7 @@ namespace AldaVan.Classes
                                             Application.DoEvents();
                                             /* Okuyucu Seçili ise Sertifikayı Seçtir */
                                             owner.imzaci.SertifikaSec(owner.selecedSertifika);
-                                            owner.imzaci.SertifikaOption(ref selectedSession);
+                                            owner.imzaci.SertifikaOption(ref gecerlilik);
                                             Application.DoEvents();
                                             /* Sertifikaya optionu seçili ise de Sertifika Login Yap */
                                             owner.imzaci.Login(owner.currentPass, ref loginResult);
