@@ -251,7 +251,6 @@ public partial class clsImza
             log4net.Config.XmlConfigurator.Configure(new FileInfo(ROOT_DIR + "/config/log4net.xml"));
 
             string szDosyaDizin = DosyaPath.Split(new string[] { (isSocket == true ? "socket" : "in") }, StringSplitOptions.None)[0].Replace(@"\", "/");    //out or in/socket
-            BASE_DIR = "";
             BASE_DIR = "C:/Eimza/in/";
             POLICY_FILE = ROOT_DIR + "/config/certval-policy-test.xml";
             POLICY_FILE_CRL = ROOT_DIR + "/config/certval-policy-test-crl.xml";

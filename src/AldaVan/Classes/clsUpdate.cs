@@ -213,8 +213,7 @@ namespace AldaVan.Classes
             try
             {
                 WebRequest request = WebRequest.Create(URL);
-                WebResponse response = null;
-                response = request.GetResponse();
+                WebResponse response = request.GetResponse();
                 StreamReader reader = new StreamReader(response.GetResponseStream());
                 data = reader.ReadToEnd();
 

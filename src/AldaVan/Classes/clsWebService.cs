@@ -165,8 +165,7 @@ namespace AldaVan.Classes
             owner.StatusLog("İmzalanan XML gönderiliyor.", "İmzalanıyor.", "sondurum");
             Application.DoEvents();
 
-            wsImzaci.out_data_imzaci resultimza = null;
-            resultimza = client.setData(
+            wsImzaci.out_data_imzaci resultimza = client.setData(
                 new wsImzaci.in_data_imzaci
                 {
                     DRTCNO = owner.TCKIMLIKNO,
