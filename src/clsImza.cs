@@ -392,10 +392,11 @@ public partial class clsImza
     {
         var processes = Process.GetProcesses();
         var currentSessionID = Process.GetCurrentProcess().SessionId;
+        var currentProcessID = Process.GetCurrentProcess().Id;
         var currentSessionProcesses = processes.Where(c => c.SessionId == currentSessionID).ToArray();
         foreach (var pr in currentSessionProcesses)
         {
-            if (pr.ProcessName.IndexOf(projectname) > -1 && pr.Id != Process.GetCurrentProcess().Id)
+            if (pr.ProcessName.IndexOf(projectname) > -1 && pr.Id != currentProcessID)
             {
                 pr.Kill();
             }
